@@ -1,6 +1,7 @@
 using JYMethord;
 using JYModel;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -163,10 +164,10 @@ namespace JYCommon
         public static string SelEquip = "";//选中设备的UNID
         public static string PCIp = "";
         /// <summary>
-        /// Filled by AddOprParam from the UI and drained by EquipTiming on another thread, with no
-        /// lock between them.
+        /// Filled by AddOprParam from the UI and drained by EquipTiming on another thread, so it is
+        /// a thread-safe queue.
         /// </summary>
-        public static Queue<COprParam> qOprParam = new Queue<COprParam>();//命令缓存
+        public static ConcurrentQueue<COprParam> qOprParam = new ConcurrentQueue<COprParam>();//命令缓存
         /// <summary>
         /// True selects multicast (EquipServer), false unicast (EquipServer2).
         /// </summary>
@@ -182,9 +183,9 @@ namespace JYCommon
             while (true)
             {
                 Thread.Sleep(100);
-                while (qOprParam.Count != 0)
+                while (qOprParam.TryDequeue(out COprParam code))
                 {
-                    DealOprCodeQueue(qOprParam.Dequeue());
+                    DealOprCodeQueue(code);
                 }
                 EquipServer.dealDriver();
                 EquipServer2.dealDriver();
