@@ -37,20 +37,17 @@ namespace JYCommon
         }
         public static void AddOprParam(string oprtype)
         {
-            COprParam aa = new COprParam(oprtype);
-            qOprParam.Enqueue(aa);
+            qOprParam.Enqueue(new COprParam(oprtype));
         }
 
         public static void AddOprParam(string oprtype, string sn)
         {
-            COprParam aa = new COprParam(oprtype, sn);
-            qOprParam.Enqueue(aa);
+            qOprParam.Enqueue(new COprParam(oprtype, sn));
         }
 
         public static void AddOprParam(string oprtype, string sn, string info)
         {
-            COprParam aa = new COprParam(oprtype, sn, info);
-            qOprParam.Enqueue(aa);
+            qOprParam.Enqueue(new COprParam(oprtype, sn, info));
         }
         /// <summary>
         /// 初始化
