@@ -67,9 +67,9 @@ namespace JYCommon
         {
             try
             {
-                Thread tt = new Thread(EquipTiming);
-                tt.IsBackground = true;
-                tt.Start();
+                Thread thread = new Thread(EquipTiming);
+                thread.IsBackground = true;
+                thread.Start();
                 return 1;
             }
             catch (Exception)
@@ -246,12 +246,12 @@ namespace JYCommon
             while (buff.DataCount > 5)//内存缓冲区报文不完整时轮训直到完整
             {
                 byte[] temp = buff.GetBytes();
-                int KK = CEquipProtocol.CBasicprotocol(temp);
+                int frameLength = CEquipProtocol.CBasicprotocol(temp);
 
                 // An incomplete frame is kept for more data, but if nothing has arrived for over a
                 // second one byte is dropped so a stale partial frame cannot block the buffer
                 // forever.
-                if (KK == 0)//报文不完整
+                if (frameLength == 0)//报文不完整
                 {
                     if (this.LastRcvTime.AddSeconds(1.0) < DateTime.Now)
                     {
@@ -259,7 +259,7 @@ namespace JYCommon
                     }
                     break;//跳出内存缓冲区轮训
                 }
-                else if (KK < 0)
+                else if (frameLength < 0)
                 {
                     // A negative result means the bytes at the head are not a valid frame, so one
                     // byte is discarded and the scan resyncs on the next byte.
@@ -272,8 +272,8 @@ namespace JYCommon
                         // A positive result is the length of one complete frame. It is removed
                         // from the buffer before handling, so a throw in dealrcv still advances
                         // past it.
-                        buff.Clear(KK);
-                        dealrcv(temp, KK);
+                        buff.Clear(frameLength);
+                        dealrcv(temp, frameLength);
                     }
                     catch (Exception)
                     {
@@ -287,8 +287,8 @@ namespace JYCommon
         public void dealrcv(byte[] src, int count)
         {
             string showmsg = "";
-            byte[] aa = new byte[count];
-            Array.Copy(src, 0, aa, 0, count);
+            byte[] frame = new byte[count];
+            Array.Copy(src, 0, frame, 0, count);
             // The fourth byte of a frame holds the operation code; only the codes listed here are
             // acted on, others are ignored.
             switch (src[3])
@@ -305,17 +305,17 @@ namespace JYCommon
                 case (byte)CEnumEquipOpr.cGetSysParam:
                     // Only the four config sections are copied into the existing model, so any
                     // WiFi data already held in it is kept.
-                    CEquipModel aass = CEquipProtocol.CEquiprotocol(aa);
+                    CEquipModel received = CEquipProtocol.CEquiprotocol(frame);
 
 
                     if (model == null)
                     {
                         model = new CEquipModel();
                     }
-                    model.BasicConfig = aass.BasicConfig;
-                    model.BasicNetConfig = aass.BasicNetConfig;
-                    model.SocketModel = aass.SocketModel;
-                    model.SerialConfig = aass.SerialConfig;
+                    model.BasicConfig = received.BasicConfig;
+                    model.BasicNetConfig = received.BasicNetConfig;
+                    model.SocketModel = received.SocketModel;
+                    model.SerialConfig = received.SerialConfig;
                     this.UNID = model.BasicConfig.unid;
 
                     if (CJYDelegateThread.EquipTreeThread != null)
@@ -353,7 +353,7 @@ namespace JYCommon
                     }
 
                     // The WiFi payload is parsed from offset 4, just past the opcode byte.
-                    model.WiFiUpdate(aa, 4);
+                    model.WiFiUpdate(frame, 4);
                     this.UNID = model.BasicConfig.unid;
 
                     if (CJYDelegateThread.EquipTreeThread != null)
