@@ -11,7 +11,7 @@ using Xunit;
 namespace JYCommon.Tests
 {
     /// <summary>
-    /// Each job through SysRun as a UI joins it, against two devices of the stand-in.
+    /// Each command through SysRun as a UI joins it, against two devices of the stand-in.
     /// </summary>
     public class NetworkTests
     {
