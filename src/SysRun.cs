@@ -2,7 +2,6 @@ using JYMethord;
 using JYModel;
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
